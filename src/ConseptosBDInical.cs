@@ -93,20 +93,12 @@ namespace KNmPricoBD
                            return oReturn;
                        }
             }
-            catch (TimeoutException)
+            catch (TimeoutException e)
             {
-                       // Timeouts are retried the same way as lost connections, for this method
-                       // only among the IAppServer calls.
+                       // The server may have applied the delta before the client timed out, so it
+                       // is not sent again: the channel is recreated and the timeout is reported.
                        InicializaServer();
-                       oReturn = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors,out ErrorCount, ref OwnerData);
-                       if (oReturn == null)
-                       {
-                           return System.DBNull.Value;
-                       }
-                       else
-                       {
-                           return oReturn;
-                       }
+                       throw new COMException(e.GetType().FullName + this.Message);
             }
             catch (Exception ex)
             {
@@ -338,6 +330,11 @@ namespace KNmPricoBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            // The channel being replaced is released first.
+            if (com != null)
+            {
+                ((IClientChannel)com).Abort();
+            }
             com = new ServiceWrapper<IKNmPricoWCF>(valueA, valueB).Channel;
         }
         
@@ -553,8 +550,9 @@ namespace KNmPricoBD
         }
         
         /// <summary>
-        /// SQL execution is retried once after a reconnect on both connection loss and timeout. The
-        /// input is cast again because the first attempt may have failed before or after the cast.
+        /// SQL execution is retried once after a reconnect on connection loss, and not after a
+        /// timeout. The input is cast again because the first attempt may have failed before or
+        /// after the cast.
         /// </summary>
         public int EjecutarSQL(Object pDataIN, out Object pDataOUT, out string  pStError)
         {
@@ -581,14 +579,12 @@ namespace KNmPricoBD
                 pDataOUT = (object[])vDataOut1;
                 return iReturn;
             }
-            catch (TimeoutException)
+            catch (TimeoutException e)
             {
+                // The server may have run the statement before the client timed out, so it is not
+                // run again: the channel is recreated and the timeout is reported.
                 InicializaServer();
-                oMatriz = (object[])pDataIN;
-                object[] vDataOut1;
-                iReturn = com.EjecutarSQL(oMatriz, out vDataOut1, out pStError);
-                pDataOUT = (object[])vDataOut1;
-                return iReturn;
+                throw new COMException(e.GetType().FullName + "  " + this.Message);
             }
             catch (Exception ex)
             {

@@ -16,6 +16,8 @@ namespace KactusDiscovery
             string stDireccion = "net.tcp://" + pStServidor + ":" + pStPuerto + "/" + typeof(T).Name.Substring(1);
             ChannelFactory<T> oFactory = new ChannelFactory<T>(new NetTcpBinding(), new EndpointAddress(stDireccion));
             Channel = oFactory.CreateChannel();
+            // The factory is released with its channel.
+            ((ICommunicationObject)Channel).Closed += delegate { oFactory.Abort(); };
         }
     }
 }

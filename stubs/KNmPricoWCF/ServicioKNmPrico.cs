@@ -21,6 +21,9 @@ namespace KNmPricoWCF
         private static readonly Dictionary<string, List<object>> g_Proveedores = new Dictionary<string, List<object>>();
         // Every call received, as printed.
         public static readonly List<string> g_Llamadas = new List<string>();
+        // Milliseconds that the next call waits before it is served, so that a test can make the
+        // client time out while the server still does the work.
+        public static int g_iDemora;
         private string g_stUsuario;
 
         public static void Main(string[] args)
@@ -49,6 +52,7 @@ namespace KNmPricoWCF
                 g_Llamadas.Add(stLinea);
             }
             Console.WriteLine(stLinea);
+            Thread.Sleep(Interlocked.Exchange(ref g_iDemora, 0));
             if (g_stUsuario == null && pStOperacion != "ProgramLogin")
             {
                 throw new FaultException("Se requiere iniciar sesion antes de " + pStOperacion);

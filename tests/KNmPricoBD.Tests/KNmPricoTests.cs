@@ -2,8 +2,10 @@ using System;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
+using System.Threading;
 using KNmPricoWCF;
 using Xunit;
 
@@ -47,9 +49,14 @@ namespace KNmPricoBD.Tests
             g_Prico = Conectado("ana");
         }
 
+        /// <summary>
+        /// Mono's host may leave a new connection unread when it comes while a session closes, so
+        /// the next test waits for the closes to end.
+        /// </summary>
         public void Dispose()
         {
             g_Prico.Dispose();
+            Thread.Sleep(200);
         }
 
         private KNmPrico Nuevo()
@@ -166,6 +173,35 @@ namespace KNmPricoBD.Tests
             Assert.Equal(1, Recibidas("AS_GetRecords(dsLeer, 1, 0, , [5], )"));
         }
 
+        /// <summary>
+        /// The server serves the next call 2 s late, after the 1 s that g_Prico's channel waits.
+        /// Mono's host may stall a new connection while a late call ends, so each case waits it out.
+        /// </summary>
+        private void Demorar()
+        {
+            object oCanal = typeof(KNmPrico).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(g_Prico);
+            ((IContextChannel)oCanal).OperationTimeout = TimeSpan.FromSeconds(1);
+            ServicioKNmPrico.g_iDemora = 2000;
+        }
+
+        [Fact]
+        public void Tras_un_tiempo_agotado_EjecutarSQL_y_AS_ApplyUpdates_no_se_envian_de_nuevo()
+        {
+            object oDataOUT;
+            string stError;
+            int iCantidad;
+            Demorar();
+            COMException ex = Assert.Throws<COMException>(() => g_Prico.EjecutarSQL(new object[] { "insert into empleado values (8)" }, out oDataOUT, out stError));
+            Assert.StartsWith("System.TimeoutException", ex.Message);
+            Thread.Sleep(1500);
+            Assert.Equal(1, Recibidas("EjecutarSQL([insert into empleado values (8)])"));
+            Demorar();
+            ex = Assert.Throws<COMException>(() => g_Prico.AS_ApplyUpdates("dsDemora", "fila", 0, out iCantidad, ref g_OwnerData));
+            Assert.StartsWith("System.TimeoutException", ex.Message);
+            Thread.Sleep(1500);
+            Assert.Equal(1, Recibidas("AS_ApplyUpdates(dsDemora, fila, 0, )"));
+        }
+
         [Fact]
         public void AS_GetProviderNames_y_AS_GetParams_describen_los_proveedores()
         {
@@ -215,7 +251,7 @@ namespace KNmPricoBD.Tests
         }
 
         [Fact]
-        public void Tras_reiniciar_el_servidor_reintentan_EjecutarSQL_AS_GetRecords_y_AS_ApplyUpdates()
+        public void Tras_reiniciar_el_servidor_se_reconectan_EjecutarSQL_AS_GetRecords_y_AS_ApplyUpdates()
         {
             int iCantidad;
             g_Prico.AS_ApplyUpdates("dsReconexion", "fila", 0, out iCantidad, ref g_OwnerData);
@@ -226,10 +262,14 @@ namespace KNmPricoBD.Tests
 
             object oDataOUT;
             string stError;
+            // Mono reports the lost connection as a timeout, which EjecutarSQL and AS_ApplyUpdates
+            // report after reconnecting; the next call goes through the new channel.
+            Assert.Throws<COMException>(() => oSql.EjecutarSQL(new object[] { "select 1" }, out oDataOUT, out stError));
             Assert.Equal(0, oSql.EjecutarSQL(new object[] { "select 1" }, out oDataOUT, out stError));
             Assert.Equal(2, Recibidas("ProgramLogin([sql;clave])"));
             object oParams = "";
             Assert.Equal("fila", oLeer.AS_GetRecords("dsReconexion", -1, out iCantidad, 0, "", ref oParams, ref g_OwnerData));
+            Assert.Throws<COMException>(() => oEscribir.AS_ApplyUpdates("dsReconexion", "fila 2", 0, out iCantidad, ref g_OwnerData));
             Assert.Equal(DBNull.Value, oEscribir.AS_ApplyUpdates("dsReconexion", "fila 2", 0, out iCantidad, ref g_OwnerData));
 
             COMException ex = Assert.Throws<COMException>(() => oFecha.BuscarFechaServidor());
