@@ -180,7 +180,7 @@ namespace KNmPricoBD
             }
             try
             {
-                return (object)com.AS_DataRequest(ProviderName, oMatriz);
+                return com.AS_DataRequest(ProviderName, oMatriz);
             }
             catch (FaultException ex)
             {
@@ -189,7 +189,7 @@ namespace KNmPricoBD
             catch (CommunicationException)
             {
                         InicializaServer();
-                        return (object)com.AS_DataRequest(ProviderName, oMatriz);
+                        return com.AS_DataRequest(ProviderName, oMatriz);
             }
             catch (TimeoutException e)
             {
@@ -205,7 +205,7 @@ namespace KNmPricoBD
         {
             try
             {
-                return (object)com.AS_GetProviderNames();
+                return com.AS_GetProviderNames();
             }                
             catch (FaultException ex)
             {
@@ -214,7 +214,7 @@ namespace KNmPricoBD
             catch (CommunicationException)
             {
                        InicializaServer();
-                       return (object)com.AS_GetProviderNames();
+                       return com.AS_GetProviderNames();
             }
             catch (TimeoutException e)
             {
@@ -229,7 +229,7 @@ namespace KNmPricoBD
         {
             try
             {
-                return (object)com.AS_GetParams(ProviderName, ref OwnerData);
+                return com.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (FaultException ex)
             {
@@ -238,7 +238,7 @@ namespace KNmPricoBD
             catch (CommunicationException)
             {
                         InicializaServer();
-                        return (object)com.AS_GetParams(ProviderName, ref OwnerData);
+                        return com.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (TimeoutException e)
             {
@@ -253,7 +253,7 @@ namespace KNmPricoBD
         {
             try
             {
-                return (object)com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (FaultException ex)
             {
@@ -262,7 +262,7 @@ namespace KNmPricoBD
             catch (CommunicationException)
             {
                         InicializaServer();
-                        return (object)com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+                        return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (TimeoutException e)
             {
@@ -398,7 +398,7 @@ namespace KNmPricoBD
             try
             {
                 iReturn = com.Generic(oMatriz, out vDataOut);
-                pDataOUT = (object)vDataOut;
+                pDataOUT = vDataOut;
             }
             catch (FaultException ex)
             {
@@ -479,7 +479,7 @@ namespace KNmPricoBD
                 object[] oMatriz = (object[])pArrPrograma;
                 object[] vDataOut;
                 com.BuscarPathProgramaArreglo(oMatriz, pStParams, pStTipUsua, pStCodUsua, out vDataOut);
-                pDataOUT = (object)vDataOut;
+                pDataOUT = vDataOut;
             }
             catch (FaultException ex)
             {
@@ -504,8 +504,7 @@ namespace KNmPricoBD
             try
             {
                 object[] oMatriz = (object[])pDataIN;
-                int iReturn = com.GenerarRMT(oMatriz);
-                return iReturn;
+                return com.GenerarRMT(oMatriz);
             }
             catch (FaultException ex)
             {
@@ -563,7 +562,7 @@ namespace KNmPricoBD
             {
                 oMatriz = (object[])pDataIN;
                 iReturn = com.EjecutarSQL(oMatriz, out vDataOut, out pStError);
-                pDataOUT = (object[])vDataOut;
+                pDataOUT = vDataOut;
                 return iReturn;
             }
             catch (FaultException ex)
@@ -574,9 +573,8 @@ namespace KNmPricoBD
             {
                 InicializaServer();
                 oMatriz = (object[])pDataIN;
-                object[] vDataOut1;
-                iReturn = com.EjecutarSQL(oMatriz, out vDataOut1, out pStError);
-                pDataOUT = (object[])vDataOut1;
+                iReturn = com.EjecutarSQL(oMatriz, out vDataOut, out pStError);
+                pDataOUT = vDataOut;
                 return iReturn;
             }
             catch (TimeoutException e)
