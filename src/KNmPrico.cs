@@ -41,8 +41,8 @@ namespace KNmPricoBD
         private object g_data_in;
         private object g_data_out;
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_stServidor;
+        private string g_stPuerto;
         /// <summary>
         /// Shown to the user after a connection loss or timeout on calls that are not retried. It
         /// is prefixed with the exception's type name.
@@ -314,7 +314,7 @@ namespace KNmPricoBD
         private void InicializaServer()
         {
             // A new channel is needed because a channel that has faulted cannot be reused.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_stServidor, g_stPuerto);
             // ProgramLogin returns 0 on its own connection errors, so a failed reconnect does not
             // throw here. The retry that follows then meets the error itself.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
@@ -328,8 +328,8 @@ namespace KNmPricoBD
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_stServidor = valueA;
+            g_stPuerto = valueB;
             // The channel being replaced is released first.
             if (com != null)
             {
